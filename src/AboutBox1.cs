@@ -13,8 +13,8 @@ namespace ServicesCtl
     {
         public AboutBox1()
         {
-            ResourceManager messages = new ResourceManager("ServicesCtl.Messages", typeof(AboutBox1).Assembly);
             Assembly assembly = typeof(AboutBox1).Assembly;
+            ResourceManager messages = new ResourceManager("ServicesCtl.Messages", assembly);
             Text = messages.GetString("AboutBox1_Form_Text");
             FormBorderStyle = FormBorderStyle.FixedDialog;
             ClientSize = new Size(320, 170);
