@@ -34,7 +34,6 @@ namespace ServicesCtl
             buttonOK.SetBounds(235, 135, 75, 25);
 
             AcceptButton = buttonOK;
-            CancelButton = buttonOK;
             Controls.AddRange(new Control[] { labelInfo, buttonOK });
         }
 

@@ -18,7 +18,6 @@ namespace ServicesCtl
             TextBox textHelp = new TextBox();
             textHelp.Multiline = true;
             textHelp.ReadOnly = true;
-            textHelp.ScrollBars = ScrollBars.Vertical;
             textHelp.Dock = DockStyle.Fill;
             textHelp.Lines = messages.GetString("HelpDialog_TextBox_Text").Split('\n');
             Controls.Add(textHelp);

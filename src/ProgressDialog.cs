@@ -47,9 +47,6 @@ namespace ServicesCtl
             Watch(service, ServiceControllerStatus.Stopped, "ProgressDialog_Label_Stopping");
         }
 
-        /// <summary>
-        /// Stops polling and closes the dialog.
-        /// </summary>
         public void Cancel()
         {
             Close();
