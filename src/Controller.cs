@@ -105,15 +105,26 @@ namespace ServicesCtl
                             pd.StartService(service);
                             // The start is issued only while impersonation succeeds; otherwise the
                             // progress dialog is cancelled. Deimpersonate runs in both cases.
-                            if (administrator.Impersonate())
+                            try
                             {
-                                service.Start();
+                                if (administrator.Impersonate())
+                                {
+                                    service.Start();
+                                }
+                                else
+                                {
+                                    pd.Cancel();
+                                }
                             }
-                            else
+                            catch
                             {
                                 pd.Cancel();
+                                throw;
                             }
-                            administrator.Deimpersonate();
+                            finally
+                            {
+                                administrator.Deimpersonate();
+                            }
                         };
                         serviceitem.MenuItems.Add(serviceStart);
                         MenuItem serviceStop = new MenuItem(messages.GetString("Controller_MenuItem_Stop"));
@@ -132,15 +143,26 @@ namespace ServicesCtl
                             pd.StopService(service);
                             // Same pattern as starting: stop only under administrator rights,
                             // cancel the progress dialog when impersonation fails.
-                            if (administrator.Impersonate())
+                            try
                             {
-                                service.Stop();
+                                if (administrator.Impersonate())
+                                {
+                                    service.Stop();
+                                }
+                                else
+                                {
+                                    pd.Cancel();
+                                }
                             }
-                            else
+                            catch
                             {
                                 pd.Cancel();
+                                throw;
                             }
-                            administrator.Deimpersonate();
+                            finally
+                            {
+                                administrator.Deimpersonate();
+                            }
                         };
                         serviceitem.MenuItems.Add(serviceStop1);
                         break;
@@ -194,6 +216,7 @@ namespace ServicesCtl
         {
             AboutBox1 about = new AboutBox1();
             about.ShowDialog();
+            about.Dispose();
         }
 
         /// <summary>
@@ -263,6 +286,7 @@ namespace ServicesCtl
             ServiceControl.Default.SettingsFormSize = settings.Size;
 
             ServiceControl.Default.Save();
+            settings.Dispose();
         }
 
         /// <summary>
