@@ -70,8 +70,7 @@ namespace ServicesCtl
 
             //searching of controller services in selected list
             ArrayList runnedServices = new ArrayList();
-            System.Collections.Specialized.StringCollection _selectedService = ServiceControl.Default.SelectedServices;
-            foreach (string serviceName in _selectedService)
+            foreach (string serviceName in ServiceControl.Default.SelectedServices)
             {
                 ServiceController service = findServiceController(services, serviceName);
                 // Saved names with no installed service, for instance one removed since it was
@@ -251,10 +250,9 @@ namespace ServicesCtl
             settings.AvailableServices = services;
 
             ArrayList selectedServices = new ArrayList();
-            System.Collections.Specialized.StringCollection _selectedService = ServiceControl.Default.SelectedServices;
             // Only saved names that still match an installed service are preselected; the rest are
             // dropped and so are not saved again after OK.
-            foreach (string serviceName in _selectedService)
+            foreach (string serviceName in ServiceControl.Default.SelectedServices)
             {
                 ServiceController service = findServiceController(services, serviceName);
                 if (service != null)
