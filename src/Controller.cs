@@ -69,7 +69,7 @@ namespace ServicesCtl
             ServiceController[] services = ServiceController.GetServices();
 
             //searching of controller services in selected list
-            ArrayList runnedServices = new ArrayList();
+            ArrayList foundServices = new ArrayList();
             foreach (string serviceName in ServiceControl.Default.SelectedServices)
             {
                 ServiceController service = findServiceController(services, serviceName);
@@ -77,17 +77,17 @@ namespace ServicesCtl
                 // chosen, are skipped rather than shown.
                 if (service != null)
                 {
-                    runnedServices.Add(service);
+                    foundServices.Add(service);
                 }
             }
             // One slot per found service plus six fixed entries: two separators, about, help,
             // settings and exit. Adding a fixed entry means raising this count, or the assignments
             // below run past the end.
-            MenuItem[] listServiceItems = new MenuItem[runnedServices.Count + 6];
+            MenuItem[] listServiceItems = new MenuItem[foundServices.Count + 6];
             int i = 0;
 
             //building menu items for found services
-            foreach (ServiceController service in runnedServices)
+            foreach (ServiceController service in foundServices)
             {
                 MenuItem serviceitem = new MenuItem(service.DisplayName);
 
@@ -238,12 +238,12 @@ namespace ServicesCtl
         {
             ServicesSettingsForm settings = new ServicesSettingsForm();
 
-            Size sizeReserved = ServiceControl.Default.SettingsFormSize;
+            Size savedSize = ServiceControl.Default.SettingsFormSize;
             // A saved size of 100 or less in either direction, such as the empty default before
             // the first save, is ignored so the form keeps its designer size.
-            if (sizeReserved.Height > 100 && sizeReserved.Width > 100)
+            if (savedSize.Height > 100 && savedSize.Width > 100)
             {
-                settings.Size = sizeReserved;
+                settings.Size = savedSize;
             }
 
             ServiceController[] services = ServiceController.GetServices();
